@@ -49,9 +49,9 @@ public class SetupFormTests {
     return form.Controls.OfType<T>().First(c => c.Text.Contains(text));
   }
 
-  // Sets the form's controls, clicks 开始安装, records and closes each box it shows, and closes the
-  // form once a box has come and gone if the form has not closed itself.
-  static Run Install(Action<SetupForm> set) {
+  // Sets the form's controls, clicks 开始安装, then changes them as a user may, records and closes
+  // each box it shows, and closes the form once a box has come and gone if it has not closed itself.
+  static Run Install(Action<SetupForm> set, Action<SetupForm> change = null) {
     Run run = new Run();
     Thread t = new Thread(delegate() {
       SetupForm form = new SetupForm();
@@ -69,7 +69,7 @@ public class SetupFormTests {
         }
         if (boxes.Length == 0 && run.Boxes.Count > 0) { run.InstallEnabled = install.Enabled; timer.Stop(); form.Close(); }
       };
-      form.Shown += delegate { set(form); timer.Start(); install.PerformClick(); };
+      form.Shown += delegate { set(form); timer.Start(); install.PerformClick(); if (change != null) change(form); };
       Application.Run(form);
     });
     t.SetApartmentState(ApartmentState.STA);
@@ -96,6 +96,9 @@ public class SetupFormTests {
       Find<RadioButton>(form, "②").Checked = true;
       form.Controls.OfType<ComboBox>().Single().SelectedIndex = 3;
       Find<CheckBox>(form, "看图模型").Checked = true;
+    }, form => {
+      form.Controls.OfType<ComboBox>().Single().SelectedIndex = 0;
+      Find<CheckBox>(form, "看图模型").Checked = false;
     });
     Assert.Equal("安装完成", run.Status);
     Assert.StartsWith("布嘎 安装完成！", run.Boxes.Single());

@@ -231,11 +231,12 @@ namespace BugaSetup
 
         void StartInstall()
         {
-            // Checkbox states are read here on the UI thread and passed to the worker as plain
-            // values. The folder is created before any control is disabled, so a bad path is
-            // reported while the form is still usable.
+            // Checkbox states and the model choice are read here on the UI thread and passed to the
+            // worker as plain values. The folder is created before any control is disabled, so a bad
+            // path is reported while the form is still usable.
             string dir = txtPath.Text.Trim();
             bool desk = chkDesktop.Checked, startup = chkStartup.Checked, run = chkRun.Checked, offline = rbOffline.Checked;
+            string modelArgs = ModelArg() + (chkVision != null && chkVision.Checked ? " /vision" : "");
             if (dir.Length == 0) { MessageBox.Show("请填写安装位置"); return; }
             try { Directory.CreateDirectory(dir); } catch (Exception ex) { MessageBox.Show("这个位置写不进去：\n" + ex.Message); return; }
 
@@ -243,12 +244,12 @@ namespace BugaSetup
             chkDesktop.Enabled = false; chkStartup.Enabled = false; chkRun.Enabled = false;
 
             // A background thread does not keep the process alive if the form closes mid-install.
-            Thread t = new Thread(delegate() { DoInstall(dir, desk, startup, run, offline); });
+            Thread t = new Thread(delegate() { DoInstall(dir, desk, startup, run, offline, modelArgs); });
             t.IsBackground = true;
             t.Start();
         }
 
-        void DoInstall(string dir, bool desk, bool startup, bool run, bool offline)
+        void DoInstall(string dir, bool desk, bool startup, bool run, bool offline, string modelArgs)
         {
             try {
                 SetStatus("正在释放程序文件…");
@@ -306,7 +307,7 @@ namespace BugaSetup
                         psi.FileName = "cmd.exe";
                         // The batch path is quoted because the install folder may contain spaces.
                         // The model tag goes first, then the optional /vision flag.
-                        psi.Arguments = "/c \"" + offBat + "\" " + ModelArg() + (chkVision != null && chkVision.Checked ? " /vision" : "");
+                        psi.Arguments = "/c \"" + offBat + "\" " + modelArgs;
                         psi.WorkingDirectory = dir;
                         // Shell execute gives the batch file its own console window, which keeps
                         // running after this installer closes.
