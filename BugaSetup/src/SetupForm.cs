@@ -342,10 +342,9 @@ namespace BugaSetup
             // folder.
             string dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Programs\布嘎");
             foreach (string a in args) {
-                string s = a;
                 // "/D=" is matched case-sensitively, and if it repeats, the last one wins.
                 // Surrounding quotes are stripped.
-                if (s.StartsWith("/D=")) dir = s.Substring(3).Trim('"');
+                if (a.StartsWith("/D=")) dir = a.Substring(3).Trim('"');
             }
             // 日志记到 exe 所在目录（静默模式不弹窗，出错看这里）
             string logPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "安装日志.txt");
@@ -378,7 +377,7 @@ namespace BugaSetup
                 if (File.Exists(docx)) { try { File.Copy(docx, Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "布嘎使用教程.docx"), true); } catch { } }
                 bool offline = false;
                 // Unlike "/D=", this flag is matched case-insensitively.
-                foreach (string a in args) { string s = a; if (s.Equals("/OFFLINE", StringComparison.OrdinalIgnoreCase)) offline = true; }
+                foreach (string a in args) { if (a.Equals("/OFFLINE", StringComparison.OrdinalIgnoreCase)) offline = true; }
                 string offBat = Path.Combine(dir, "安装离线AI.bat");
                 if (offline && File.Exists(offBat)) MakeShortcut(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory), "布嘎-安装离线AI.lnk"), offBat, dir);
                 WriteUninstallEntry(dir, exePath);
