@@ -36,9 +36,9 @@ namespace BugaSetup
         [DllImport("shcore.dll")]
         static extern int SetProcessDpiAwareness(int value);
 
-        float SC = 1.0f;
-        void SB(Control c, int x, int y, int w, int h) {
-            c.SetBounds((int)(x * SC), (int)(y * SC), (int)(w * SC), (int)(h * SC));
+        float scale = 1.0f;
+        void SetScaledBounds(Control c, int x, int y, int w, int h) {
+            c.SetBounds((int)(x * scale), (int)(y * scale), (int)(w * scale), (int)(h * scale));
         }
 
         string DefaultDir
@@ -48,19 +48,19 @@ namespace BugaSetup
 
         public SetupForm()
         {
-            // Every size and position is scaled by hand through SB, so WinForms' own scaling stays
-            // off.
+            // Every size and position is scaled by hand through SetScaledBounds, so WinForms' own
+            // scaling stays off.
             AutoScaleMode = AutoScaleMode.None;
             try {
                 using (var g = System.Drawing.Graphics.FromHwnd(IntPtr.Zero)) {
-                    // The ratio to the 96 DPI baseline, e.g. 144 DPI gives 1.5, so SB(c, 100, 117,
-                    // 320, 24) places c at 150, 175 with size 480 x 36.
-                    SC = g.DpiX / 96f;
+                    // The ratio to the 96 DPI baseline, e.g. 144 DPI gives 1.5, so
+                    // SetScaledBounds(c, 100, 117, 320, 24) places c at 150, 175 with size 480 x 36.
+                    scale = g.DpiX / 96f;
                 }
-            } catch { SC = 1.0f; }
+            } catch { scale = 1.0f; }
 
             this.Text = "布嘎 安装程序";
-            ClientSize = new Size((int)(560 * SC), (int)(676 * SC));
+            ClientSize = new Size((int)(560 * scale), (int)(676 * scale));
             StartPosition = FormStartPosition.CenterScreen;
             FormBorderStyle = FormBorderStyle.FixedDialog;
             MaximizeBox = false;
@@ -72,23 +72,23 @@ namespace BugaSetup
             lblTitle.Text = "布嘎 · 语音桌面助手";
             lblTitle.Font = new Font("微软雅黑", 15f, FontStyle.Bold);
             lblTitle.ForeColor = Color.FromArgb(61, 245, 176);
-            SB(lblTitle, 24, 20, 500, 34);
+            SetScaledBounds(lblTitle, 24, 20, 500, 34);
             Controls.Add(lblTitle);
 
             lblSub = new Label();
             lblSub.Text = "按住 Ctrl+Alt+空格 说话，松手就干活。\n自带运行环境，不用另装 Python。";
             lblSub.ForeColor = Color.FromArgb(150, 160, 160);
-            SB(lblSub, 26, 58, 500, 46);
+            SetScaledBounds(lblSub, 26, 58, 500, 46);
             Controls.Add(lblSub);
 
             Label lblPath = new Label();
             lblPath.Text = "安装到：";
-            SB(lblPath, 26, 120, 70, 22);
+            SetScaledBounds(lblPath, 26, 120, 70, 22);
             Controls.Add(lblPath);
 
             txtPath = new TextBox();
             txtPath.Text = DefaultDir;
-            SB(txtPath, 100, 117, 320, 24);
+            SetScaledBounds(txtPath, 100, 117, 320, 24);
             txtPath.BackColor = Color.FromArgb(34, 37, 42);
             txtPath.ForeColor = Color.FromArgb(230, 235, 235);
             txtPath.BorderStyle = BorderStyle.FixedSingle;
@@ -96,7 +96,7 @@ namespace BugaSetup
 
             Button btnBrowse = new Button();
             btnBrowse.Text = "浏览";
-            SB(btnBrowse, 430, 116, 62, 26);
+            SetScaledBounds(btnBrowse, 430, 116, 62, 26);
             btnBrowse.FlatStyle = FlatStyle.Flat;
             btnBrowse.FlatAppearance.BorderColor = Color.FromArgb(70, 80, 80);
             btnBrowse.BackColor = Color.FromArgb(34, 37, 42);
@@ -112,18 +112,18 @@ namespace BugaSetup
             chkDesktop = new CheckBox();
             chkDesktop.Text = "在桌面创建快捷方式";
             chkDesktop.Checked = true;
-            SB(chkDesktop, 100, 152, 300, 22);
+            SetScaledBounds(chkDesktop, 100, 152, 300, 22);
             Controls.Add(chkDesktop);
 
             chkStartup = new CheckBox();
             chkStartup.Text = "开机自动启动（可选）";
-            SB(chkStartup, 100, 176, 300, 22);
+            SetScaledBounds(chkStartup, 100, 176, 300, 22);
             Controls.Add(chkStartup);
 
             chkRun = new CheckBox();
             chkRun.Text = "安装完成后立即运行布嘎";
             chkRun.Checked = true;
-            SB(chkRun, 100, 200, 300, 22);
+            SetScaledBounds(chkRun, 100, 200, 300, 22);
             Controls.Add(chkRun);
 
             chkOffline = new CheckBox();
@@ -132,29 +132,29 @@ namespace BugaSetup
             Label lblBrain = new Label();
             lblBrain.Text = "让布嘎怎么「思考」？（本机功能如开程序/音量/算数/建文件，任何选项都不用联网）";
             lblBrain.ForeColor = Color.FromArgb(160,170,175);
-            SB(lblBrain, 26, 236, 500, 22);
+            SetScaledBounds(lblBrain, 26, 236, 500, 22);
             Controls.Add(lblBrain);
 
             rbLocal = new RadioButton();
             rbLocal.Text = "① 只用本机功能（不装任何模型，最省事，130MB）";
             rbLocal.Checked = true;
-            SB(rbLocal, 40, 262, 480, 22);
+            SetScaledBounds(rbLocal, 40, 262, 480, 22);
             Controls.Add(rbLocal);
 
             rbOffline = new RadioButton();
             rbOffline.Text = "② 再装一个离线 AI（下载量看下面档位，断网也能问答，不用填 Key）";
-            SB(rbOffline, 40, 288, 500, 22);
+            SetScaledBounds(rbOffline, 40, 288, 500, 22);
             Controls.Add(rbOffline);
 
             rbKey = new RadioButton();
             rbKey.Text = "③ 我用自己的 API Key（装完在右键「AI 接口设置」里填，回答质量最好）";
-            SB(rbKey, 40, 314, 500, 22);
+            SetScaledBounds(rbKey, 40, 314, 500, 22);
             Controls.Add(rbKey);
 
             lblModelHint = new Label();
             lblModelHint.Text = "本地模型档位（吃不准就选「标准」）：";
             lblModelHint.ForeColor = Color.FromArgb(160,170,175);
-            SB(lblModelHint, 40, 344, 300, 22);
+            SetScaledBounds(lblModelHint, 40, 344, 300, 22);
             Controls.Add(lblModelHint);
 
             cmbModel = new ComboBox();
@@ -167,7 +167,7 @@ namespace BugaSetup
                 "高性能 qwen2.5:14b（9G，12-16G显存）",
                 "顶级 qwen2.5:32b（20G，24G显存 4090/5090）"});
             cmbModel.SelectedIndex = 2;
-            SB(cmbModel, 40, 368, 420, 26);
+            SetScaledBounds(cmbModel, 40, 368, 420, 26);
             Controls.Add(cmbModel);
 
             chkVision = new CheckBox();
@@ -175,29 +175,29 @@ namespace BugaSetup
             chkVision.ForeColor = Color.FromArgb(170,180,185);
             chkVision.BackColor = Color.Transparent;
             chkVision.Checked = false;
-            SB(chkVision, 40, 400, 470, 26);
+            SetScaledBounds(chkVision, 40, 400, 470, 26);
             Controls.Add(chkVision);
 
             Label lblBrainTip = new Label();
             lblBrainTip.Text = "选①现在就能用；想让它回答复杂问题，随时可以右键补装离线 AI 或填 Key。";
             lblBrainTip.ForeColor = Color.FromArgb(120,130,135);
-            SB(lblBrainTip, 40, 434, 500, 22);
+            SetScaledBounds(lblBrainTip, 40, 434, 500, 22);
             Controls.Add(lblBrainTip);
 
             bar = new ProgressBar();
-            SB(bar, 26, 466, 500, 12);
+            SetScaledBounds(bar, 26, 466, 500, 12);
             bar.Style = ProgressBarStyle.Continuous;
             Controls.Add(bar);
 
             lblStatus = new Label();
             lblStatus.Text = "准备就绪";
             lblStatus.ForeColor = Color.FromArgb(150, 160, 160);
-            SB(lblStatus, 26, 484, 500, 22);
+            SetScaledBounds(lblStatus, 26, 484, 500, 22);
             Controls.Add(lblStatus);
 
             btnInstall = new Button();
             btnInstall.Text = "开始安装";
-            SB(btnInstall, 330, 520, 100, 32);
+            SetScaledBounds(btnInstall, 330, 520, 100, 32);
             btnInstall.FlatStyle = FlatStyle.Flat;
             btnInstall.BackColor = Color.FromArgb(31, 169, 122);
             btnInstall.ForeColor = Color.White;
@@ -207,7 +207,7 @@ namespace BugaSetup
 
             btnCancel = new Button();
             btnCancel.Text = "取消";
-            SB(btnCancel, 438, 520, 96, 32);
+            SetScaledBounds(btnCancel, 438, 520, 96, 32);
             btnCancel.FlatStyle = FlatStyle.Flat;
             btnCancel.FlatAppearance.BorderColor = Color.FromArgb(70, 80, 80);
             btnCancel.BackColor = Color.FromArgb(34, 37, 42);
@@ -437,7 +437,7 @@ namespace BugaSetup
 
         [STAThread]
         static void Main(string[] args) {
-            // Must run before any window is created, or DpiX reads the virtualized 96 and SC stays
+            // Must run before any window is created, or DpiX reads the virtualized 96 and scale stays
             // 1. shcore.dll is missing before Windows 8.1, so failure is ignored.
             try { SetProcessDpiAwareness(1); } catch { }
             bool isSilent = false;
